@@ -37,9 +37,9 @@ namespace MelviRex
         {
             Logger.WriteLine(string.Empty);
             StateWelcomeScreen();
-            // A failed device check ends the run with Error_DeviceDetected unless force is set, in
+            // A device still attached ends the run with Error_DeviceDetected unless force is set, in
             // which case cleanup runs anyway.
-            if (false == StateDeviceCheckScreen() && false == cmdLineArgs.force)
+            if (true == StateDeviceCheckScreen() && false == cmdLineArgs.force)
             {
                 controllerStatus |= ControllerStatus.Error_DeviceDetected;
                 return;

@@ -85,9 +85,9 @@ namespace MelviRex
                 // A null key or value name gives an empty string without touching the registry.
                 if ((null == key) || (null == value))
                     return returnObj;
-                // An empty machine name opens the local hive; both keys are disposed when the
+                // The local hive in its default view; both keys are disposed when the
                 // block ends.
-                using (RegistryKey h = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+                using (RegistryKey h = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
                 using (RegistryKey registryKey = h.OpenSubKey(key))
                 {
                     // OpenSubKey returns null for a missing subkey, which leaves the result empty.

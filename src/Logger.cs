@@ -125,7 +125,7 @@ namespace MelviRex
         /// </code>
         /// </example>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Globalization", "CA1303", Justification = "Don't need to localize this simple logging stuff")]
-        internal static void WriteLine(string logEntry)
+        internal static void WriteLine(string logEntry = "")
         {
             #region determine calling class and method
             StackTrace trace = new StackTrace();
