@@ -28,44 +28,49 @@ namespace MelviRex.Tests
             }
             CommandLineTests.AttachDevice(1);
 
-            OnUiThread(() =>
+            try
             {
-                var controller = new Controller();
-                var gui = new Gui();
-                gui.SetController(controller);
-                controller.SetGui(gui);
-                gui.Show();
-                gui.Run();
-                var panels = (GuiPanels)typeof(Gui).GetField("myUserControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
-
-                Assert.Equal(texts.GetString("strWelcomeScreenPanelMid"), panels.getPanelMid1Textbox().Text);
-
-                gui.btnNext_Click();
-                Assert.True(gui.Controls.Contains(panels.getPanelMid2()));
-                Assert.Equal(texts.GetString("strDeviceCheckScreenPanelMid"), panels.getPanelMid2Textbox().Text);
-                gui.btnNext_Click();
-                Assert.True(gui.Controls.Contains(panels.getPanelMid2()));
-
-                CommandLineTests.AttachDevice(0);
-                gui.btnNext_Click();
-                Assert.True(gui.Controls.Contains(panels.getPanelMid3()));
-
-                panels.getCheckBoxData().Checked = true;
-                panels.getCheckBoxSettings().Checked = true;
-                gui.btnNext_Click();
-                var watch = Stopwatch.StartNew();
-                while (!gui.Controls.Contains(panels.getPanelMid5()) && watch.Elapsed < TimeSpan.FromSeconds(60))
+                OnUiThread(() =>
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
+                    var controller = new Controller();
+                    var gui = new Gui();
+                    gui.SetController(controller);
+                    controller.SetGui(gui);
+                    gui.Show();
+                    gui.Run();
+                    var panels = (GuiPanels)typeof(Gui).GetField("myUserControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
 
-                Assert.Equal(texts.GetString("strCompleteOrNotScreenPanelMidOk"), panels.getPanelMid5Textbox().Text);
-                Assert.Equal(panels.getProgressBar().Maximum, panels.getProgressBar().Value);
-                gui.Close();
-            });
+                    Assert.Equal(texts.GetString("strWelcomeScreenPanelMid"), panels.getPanelMid1Textbox().Text);
 
-            Registry.LocalMachine.DeleteSubKeyTree("SYSTEM", false);
+                    gui.btnNext_Click();
+                    Assert.True(gui.Controls.Contains(panels.getPanelMid2()));
+                    Assert.Equal(texts.GetString("strDeviceCheckScreenPanelMid"), panels.getPanelMid2Textbox().Text);
+                    gui.btnNext_Click();
+                    Assert.True(gui.Controls.Contains(panels.getPanelMid2()));
+
+                    CommandLineTests.AttachDevice(0);
+                    gui.btnNext_Click();
+                    Assert.True(gui.Controls.Contains(panels.getPanelMid3()));
+
+                    panels.getCheckBoxData().Checked = true;
+                    panels.getCheckBoxSettings().Checked = true;
+                    gui.btnNext_Click();
+                    var watch = Stopwatch.StartNew();
+                    while (!gui.Controls.Contains(panels.getPanelMid5()) && watch.Elapsed < TimeSpan.FromSeconds(60))
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+
+                    Assert.Equal(texts.GetString("strCompleteOrNotScreenPanelMidOk"), panels.getPanelMid5Textbox().Text);
+                    Assert.Equal(panels.getProgressBar().Maximum, panels.getProgressBar().Value);
+                    gui.Close();
+                });
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree("SYSTEM", false);
+            }
             Assert.False(File.Exists(data));
             Assert.False(File.Exists(settings));
         }
