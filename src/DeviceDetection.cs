@@ -156,25 +156,28 @@ namespace MelviRex
 
             // Open Registry
             RegistryKey registry = Registry.LocalMachine;
-            RegistryKey currentControlSet = registry.OpenSubKey(currentControlSetKey);
+            using RegistryKey currentControlSet = registry.OpenSubKey(currentControlSetKey);
             if (currentControlSet == null)
             {
                 builder.AppendLine("Registry key \"" + currentControlSetKey + "\" does not exist!");
                 error = true;
+                Logger.WriteLine(builder.ToString());
                 return deviceFound;
             }
-            RegistryKey deviceClasses = currentControlSet.OpenSubKey(deviceClassesKey);
+            using RegistryKey deviceClasses = currentControlSet.OpenSubKey(deviceClassesKey);
             if (deviceClasses == null)
             {
                 builder.AppendLine("Registry key \"" + deviceClassesKey + "\" does not exist!");
                 error = true;
+                Logger.WriteLine(builder.ToString());
                 return deviceFound;
             }
-            RegistryKey enum1 = currentControlSet.OpenSubKey(enum1Key);
+            using RegistryKey enum1 = currentControlSet.OpenSubKey(enum1Key);
             if (enum1 == null)
             {
                 builder.AppendLine("Registry key \"" + enum1Key + "\" does not exist!");
                 error = true;
+                Logger.WriteLine(builder.ToString());
                 return deviceFound;
             }
 
@@ -193,12 +196,12 @@ namespace MelviRex
             string[] guids = deviceClasses.GetSubKeyNames();
             foreach (string guid in guids)
             {
-                RegistryKey guidKey = deviceClasses.OpenSubKey(guid);
+                using RegistryKey guidKey = deviceClasses.OpenSubKey(guid);
                 string[] deviceInstances = guidKey.GetSubKeyNames();
                 foreach (string deviceInstance in deviceInstances)
                 {
-                    RegistryKey deviceInstanceKey = guidKey.OpenSubKey(deviceInstance);
-                    RegistryKey controlKey = deviceInstanceKey.OpenSubKey(DeviceDetection.controlKey);
+                    using RegistryKey deviceInstanceKey = guidKey.OpenSubKey(deviceInstance);
+                    using RegistryKey controlKey = deviceInstanceKey.OpenSubKey(DeviceDetection.controlKey);
                     if (controlKey == null)
                         continue;
                     object referenceCount = controlKey.GetValue(referenceCountValue);

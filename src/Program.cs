@@ -254,9 +254,9 @@ namespace MelviRex
                         os = "95";
                         break;
                     case 10: 
-                        // Revision is an int, so its string can never equal "2222A" and this
-                        // branch always yields "98".
-                        if (osVersionNumeric.Revision.ToString() == "2222A")
+                        // Second Edition is build 2222 with "A" as its service pack text; Windows 9x
+                        // keeps the major and minor version in the build number's high word.
+                        if ((osVersionNumeric.Build & 0xFFFF) == 2222 && osVersion.ServicePack.Trim() == "A")
                             os = "98SE";
                         else
                             os = "98";

@@ -464,7 +464,9 @@ namespace MelviRex {
             var success = true;
             // A key that is missing is logged and counted as success. DeleteSubKeyTree also
             // removes all subkeys beneath it.
-            if (hk.OpenSubKey(subKeyTree) != null) { 
+            var key = hk.OpenSubKey(subKeyTree);
+            if (key != null) { 
+                key.Close();
                 try {
                     hk.DeleteSubKeyTree(subKeyTree);
                     Logger.WriteLine("Deleted      : " + hk.ToString() + @"\" + subKeyTree);
@@ -483,7 +485,7 @@ namespace MelviRex {
             try {
                 // The key is opened writable because DeleteValue requires it. A missing key or
                 // value is not an error.
-                var rk = hk.OpenSubKey(subkey, true);
+                using (var rk = hk.OpenSubKey(subkey, true))
                 if (rk != null) {
                     // The check for null skips values that are absent. Because DeleteValue is
                     // called with true, a value removed between the check and the call throws, and
@@ -574,6 +576,7 @@ namespace MelviRex {
                 // do nothing!
             }
             var shortcuts = new string[] { };
+            using (subKeyMisalia)
             if (subKeyMisalia != null) {
                 // This cast throws if the value is not a string, and it is not inside the try. The
                 // caller would see the exception before any registry or shortcut deletion.
