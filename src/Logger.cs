@@ -40,10 +40,10 @@ namespace MelviRex
         private const int padType = 20;
         private const int padMethod = 40;
         /// <summary>
-        /// Width of the three header columns together, 25 + 20 + 40 = 85, so continuation lines
-        /// line up under the message column.
+        /// Width of the three header columns together, so continuation lines line up under the
+        /// message column.
         /// </summary>
-        private const int padAll = 85;
+        private const int padAll = padTime + padType + padMethod;
         #region Setup
         /// <summary>
         /// Setup the log filename and path. Should be called once before use of the WriteLine method.
