@@ -54,8 +54,7 @@ namespace MelviRex
         internal bool StateWelcomeScreen()
         {
             Logger.WriteLine(string.Empty);
-            bool misaliaUninstalled = myWorker.MisaliaUninstalledCheck();
-            return misaliaUninstalled;
+            return myWorker.MisaliaUninstalledCheck();
         }
         internal bool StateDeviceCheckScreen()
         {

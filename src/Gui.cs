@@ -163,8 +163,7 @@ namespace MelviRex
             btnCancel.Text = rm.GetString("strBtnClose");
 
             // Does the mid part require backwards compatibility?
-            bool rc = myController.StateWelcomeScreen();
-            if (rc)
+            if (myController.StateWelcomeScreen())
             {
                 // Yes
                 ActivatePanelMid(rm.GetString("strWelcomeScreenPanelMid"), ScreenState.WelcomeScreen);

@@ -58,8 +58,7 @@ namespace MelviRex
             {
                 // Any failure is turned into an empty string, which callers read as "not
                 // installed".
-                string path = InstallationChecker.GetRegistryValue(RegistryHive.LocalMachine, key, entry, RegistryValueKind.String);
-                return path;
+                return GetRegistryValue(RegistryHive.LocalMachine, key, entry, RegistryValueKind.String);
             }
             catch
             {
