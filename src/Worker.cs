@@ -54,10 +54,9 @@ namespace MelviRex {
         internal bool DeviceCheck() {
             try {
                 Logger.WriteLine(string.Empty);
-                var error = false;
                 // An error during detection is reported as "no device" (false), so a caller cannot
                 // tell failure from absence.
-                var deviceFound = DeviceDetection.StartDeviceDetection(out error);
+                var deviceFound = DeviceDetection.StartDeviceDetection(out var error);
                 if (error) {
                     Logger.WriteLine("DeviceCheck: The device detection failed!");
                     return false;
@@ -119,27 +118,24 @@ namespace MelviRex {
             // delete Galrotro\Galrotro Mobile Connect\UserData
             // delete Galrotro\Galrotro Mobile Broadband\UserData
             if (args.data && args.settings) {
-                var allTargetFoldersCanBeDeleted = true;
-                allTargetFoldersCanBeDeleted = myWorker.DeleteUserDataFolder();
-                if (!allTargetFoldersCanBeDeleted) {
+                var userDataFoldersCanBeDeleted = myWorker.DeleteUserDataFolder();
+                if (!userDataFoldersCanBeDeleted) {
                     controllerStatus |= ControllerStatus.Error_DeletionUserDataDirectory;
                 }
             #endregion
                 #region DirectoryOfTypeGalrotroMISALIA
                 // delete AppData\Roaming\Galrotro\Galrotro Mobile Broadband
                 // delete AppData\Roaming\Galrotro\Galrotro Mobile Connect
-                var allTargetFoldersCanBeDeleted2 = true;
-                allTargetFoldersCanBeDeleted2 = myWorker.DeleteAppdataRoamingGalrotroMisaliaVmcFolder();
-                if (!allTargetFoldersCanBeDeleted2) {
+                var galrotroAppdataFoldersCanBeDeleted = myWorker.DeleteAppdataRoamingGalrotroMisaliaVmcFolder();
+                if (!galrotroAppdataFoldersCanBeDeleted) {
                     controllerStatus |= ControllerStatus.Error_DeletionAppdataRoamingGalrotroMisaliaVmcDirectory;
                 }
                 #endregion
                 #region DirectoryOfTypeMISALIA
                 // delete AppData\Roaming\Galrotro Mobile Broadband
                 // delete AppData\Roaming\Galrotro Mobile Connect
-                var allTargetFoldersCanBeDeleted3 = true;
-                allTargetFoldersCanBeDeleted3 = myWorker.DeleteAppdataRoamingMisaliaVmcFolder();
-                if (!allTargetFoldersCanBeDeleted3) {
+                var appdataFoldersCanBeDeleted = myWorker.DeleteAppdataRoamingMisaliaVmcFolder();
+                if (!appdataFoldersCanBeDeleted) {
                     controllerStatus |= ControllerStatus.Error_DeletionAppdataRoamingMisaliaVmcDirectory;
                 }
             }
