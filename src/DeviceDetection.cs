@@ -208,10 +208,9 @@ namespace MelviRex
                     if (referenceCount == null)
                         continue;
                     // ReferenceCount is a REG_DWORD, which the registry API returns as a boxed
-                    // int, so it must be unboxed as int before converting. A nonzero count marks
-                    // an interface that is currently in use; zero or missing means the device is
-                    // skipped.
-                    uint referenceCountInt = (uint)((int)referenceCount);
+                    // int, so it is unboxed as int. A nonzero count marks an interface that is
+                    // currently in use; zero or missing means the device is skipped.
+                    int referenceCountInt = (int)referenceCount;
                     if (referenceCountInt == 0)
                         continue;
                     object deviceInstanceName = deviceInstanceKey.GetValue(deviceInstanceValue);

@@ -400,7 +400,7 @@ namespace MelviRex {
             }
             // Process.Start can return null without throwing when it reuses an existing process.
             // In that case there is nothing to wait for, and the result still counts as success.
-            var myProcess = (Process)null;
+            Process myProcess = null;
             try {
                 Logger.WriteLine("Starting " + startInfo.FileName + " ...");
                 myProcess = Process.Start(startInfo);
@@ -448,7 +448,7 @@ namespace MelviRex {
             // The gain is scaled from the value captured at step 1 up to the maximum. With maximum
             // 100 and a value of 20 at step 1, step 2 of 4 sets 20 + (80 * 0.5) = 60, and step 4
             // sets 100.
-            var progressValue = (int)((myGui.GetProgressBarMaximum() - initialProgressBarValue) * ((double)numerator / (double)denominator));
+            var progressValue = (int)((myGui.GetProgressBarMaximum() - initialProgressBarValue) * ((double)numerator / denominator));
             if (myGui != null) {
                 myGui.SetProgressBarValue(initialProgressBarValue + progressValue);
                 return myGui.GetProgressBarValue();
@@ -565,7 +565,7 @@ namespace MelviRex {
         }
 
         private String[] GetShortcuts() {
-            var subKeyMisalia = (RegistryKey)null;
+            RegistryKey subKeyMisalia = null;
             try {
                 subKeyMisalia =       Registry.CurrentUser.OpenSubKey(strRegKeySoftwareGalrotroMisalia);
             } catch {
