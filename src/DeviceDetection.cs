@@ -48,7 +48,7 @@ namespace MelviRex
         // Registry keys
         const string currentControlSetKey = @"SYSTEM\CurrentControlSet";
         const string deviceClassesKey = @"Control\DeviceClasses";
-        const string enum1Key = "Enum";
+        const string enumKey = "Enum";
         const string controlKey = "Control";
 
         // Registry values
@@ -172,10 +172,10 @@ namespace MelviRex
                 Logger.WriteLine(builder.ToString());
                 return deviceFound;
             }
-            using RegistryKey enum1 = currentControlSet.OpenSubKey(enum1Key);
-            if (enum1 == null)
+            using RegistryKey enumRoot = currentControlSet.OpenSubKey(enumKey);
+            if (enumRoot == null)
             {
-                builder.AppendLine("Registry key \"" + enum1Key + "\" does not exist!");
+                builder.AppendLine("Registry key \"" + enumKey + "\" does not exist!");
                 error = true;
                 Logger.WriteLine(builder.ToString());
                 return deviceFound;
@@ -227,7 +227,7 @@ namespace MelviRex
                     foundDevices.Add(deviceInstanceNameString);
                     // The instance id holds backslashes, for example USB\VID_12D1\..., so
                     // OpenSubKey walks several levels below Enum in one call.
-                    RegistryKey deviceKey = enum1.OpenSubKey(deviceInstanceNameString);
+                    RegistryKey deviceKey = enumRoot.OpenSubKey(deviceInstanceNameString);
                     if (deviceKey == null)
                         continue;
                     object classGuid = deviceKey.GetValue(classGuidValue);
